@@ -1,0 +1,7 @@
+namespace MidgarDL.Api.Services
+{
+    public interface IRelayLinkService
+    {
+        string GenerateLink(string originalUrl);
+    }
+}
