@@ -77,14 +77,10 @@ public class MessageCommandHandler : IRequestHandler<ProcessMessageCommand>
             downloadLinks.Add(result);
         }
 
-        // Only valid links are logged, all in one batch, and only when there is at least one.
-        if (messageHistory.Count > 0)
-            await _messageHistoryService.Log(messageHistory);
-        
         await _botClient.DeleteMessage(request.ChatId, waitMessage.MessageId, cancellationToken);
 
         // A single failed line sends only the error reply, so any relay links made for the other
-        // lines are not sent even though they were logged.
+        // lines are neither sent nor logged.
         if (downloadLinks.Count == 0 || errors.Count > 0)
         {
             errors.Insert(0, "❌ Invalid download link");
@@ -92,6 +88,9 @@ public class MessageCommandHandler : IRequestHandler<ProcessMessageCommand>
             await _botClient.SendMessage(request.ChatId, errorMessage, cancellationToken: cancellationToken);
             return;
         }
+
+        // Only the links to be sent are logged, all in one batch.
+        await _messageHistoryService.Log(messageHistory);
         
         var replyText = $"✅ Your download link is ready\n\n⏲️ Expires in {_relayConfig.ExpiryHours} Hours";
 

@@ -15,8 +15,7 @@ public class RelayConfig
     public int Expiry { get; set; } = 60 * 60;
 
     /// <summary>
-    /// TimeSpan.Hours is only the hours part (0 to 23), so 3600 gives 1 and 90000 (25 hours) also
-    /// gives 1.
+    /// The whole hours of Expiry, so 3600 gives 1 and 90000 gives 25.
     /// </summary>
-    public int ExpiryHours => TimeSpan.FromSeconds(Expiry).Hours;
+    public int ExpiryHours => (int)TimeSpan.FromSeconds(Expiry).TotalHours;
 }

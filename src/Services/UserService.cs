@@ -1,3 +1,4 @@
+using Microsoft.EntityFrameworkCore;
 using MidgarDL.Api.ErrorHandler.Exceptions;
 using MidgarDL.Api.Models;
 using MidgarDL.Api.Models.Enum;
@@ -84,7 +85,7 @@ namespace MidgarDL.Api.Services
         /// Returns whether the chat may use the service, and whether this call has just registered
         /// it.
         /// </summary>
-        public async Task<(bool CanUse, bool JustAdded)> CanUse(long chatId)
+        public async Task<(bool allowed, bool isNew)> CanUse(long chatId)
         {
             // Only the state column is read; with no matching row this yields
             // default(UserStateEnum).

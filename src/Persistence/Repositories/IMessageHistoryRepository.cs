@@ -1,0 +1,8 @@
+using MidgarDL.Api.Models;
+
+namespace MidgarDL.Api.Persistence.Repositories
+{
+    public interface IMessageHistoryRepository : IRepository<MessageHistory>
+    {
+    }
+}
