@@ -17,9 +17,7 @@ app.MapPost("/bot{token}/{method}", async (string method, HttpRequest request) =
     switch (method)
     {
         case "sendMessage":
-            var markup = json?["reply_markup"];
-            if (markup is JsonValue) markup = JsonNode.Parse(markup.GetValue<string>());
-            var copyTooLong = markup?["inline_keyboard"]?.AsArray()
+            var copyTooLong = json?["reply_markup"]?["inline_keyboard"]?.AsArray()
                 .SelectMany(row => row!.AsArray())
                 .Any(button => button?["copy_text"]?["text"]?.GetValue<string>().Length > 256) ?? false;
             if (copyTooLong)
