@@ -1,5 +1,6 @@
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Logging;
 using MidgarDL.Api.ErrorHandler.Exceptions;
 using Telegram.Bot;
 using Telegram.Bot.Types.Enums;
@@ -10,11 +11,13 @@ namespace MidgarDL.Api.ErrorHandler
     {
         private RequestDelegate _next;
         private readonly ITelegramBotClient _botClient;
+        private readonly ILogger<ExceptionMiddleware> _logger;
 
-        public ExceptionMiddleware(RequestDelegate next, ITelegramBotClient botClient)
+        public ExceptionMiddleware(RequestDelegate next, ITelegramBotClient botClient, ILogger<ExceptionMiddleware> logger)
         {
             _next = next;
             _botClient = botClient;
+            _logger = logger;
         }
 
         public async Task InvokeAsync(HttpContext httpContext)
@@ -25,6 +28,7 @@ namespace MidgarDL.Api.ErrorHandler
             }
             catch (System.Exception e)
             {
+                _logger.LogError(e, "Update handling failed");
                 if (e is BaseException ex)
                 {
                     await HandleExceptionAsync(ex);
@@ -40,7 +44,7 @@ namespace MidgarDL.Api.ErrorHandler
         {
             if (exception.ActorId.HasValue)
             {
-                await _botClient.SendMessage(exception.ActorId.Value, exception.Message, ParseMode.None);
+                await _botClient.SendMessage(exception.ActorId.Value, exception.Exception.Message, ParseMode.None);
             }
         }
     }

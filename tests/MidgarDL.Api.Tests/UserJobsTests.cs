@@ -1,5 +1,10 @@
 using System.Net;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Logging.Abstractions;
+using MidgarDL.Api.ErrorHandler;
+using MidgarDL.Api.ErrorHandler.Exceptions;
 using MidgarDL.Api.Models.Enum;
+using Telegram.Bot;
 using Xunit;
 
 namespace MidgarDL.Api.Tests;
@@ -73,5 +78,19 @@ public class UserJobsTests
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
         Assert.Null(app.UserOf(777));
         Assert.Empty(app.Telegram.Sent("answerCallbackQuery"));
+    }
+
+    [Fact]
+    public async Task ErrorWithActor_TellsTheActorItsMessage()
+    {
+        var telegram = new RecordingTelegramHandler();
+        var middleware = new ExceptionMiddleware(_ => throw new NotFoundException("User not found") { ActorId = 42 },
+            new TelegramBotClient("123456:test", new HttpClient(telegram)), NullLogger<ExceptionMiddleware>.Instance);
+
+        await middleware.InvokeAsync(new DefaultHttpContext());
+
+        var reply = Assert.Single(telegram.Sent("sendMessage"));
+        Assert.Equal(42, (long)reply["chat_id"]!);
+        Assert.Equal("User not found", (string)reply["text"]!);
     }
 }
