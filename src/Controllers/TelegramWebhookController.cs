@@ -19,7 +19,7 @@ namespace MidgarDL.Api.Controllers
         }
 
         [HttpPost]
-        public async Task<IActionResult> Post([FromBody] Telegram.Bot.Types.Update update, CancellationToken cancellationToken)
+        public async Task<IActionResult> Post([FromBody] Update update, CancellationToken cancellationToken)
         {
             await _mediator.Send(new HandleTelegramUpdateCommand(update), cancellationToken);
 

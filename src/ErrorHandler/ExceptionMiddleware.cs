@@ -26,7 +26,7 @@ namespace MidgarDL.Api.ErrorHandler
             {
                 await _next(httpContext);
             }
-            catch (System.Exception e)
+            catch (Exception e)
             {
                 _logger.LogError(e, "Update handling failed");
                 if (e is BaseException ex)

@@ -5,10 +5,11 @@ using System.Threading.Tasks;
 using MediatR;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
-using MidgarDL.Api.Models;
+using MidgarDL.Api.Services;
 using Telegram.Bot;
 using Telegram.Bot.Types;
 using Telegram.Bot.Types.Enums;
+using Telegram.Bot.Types.ReplyMarkups;
 
 namespace MidgarDL.Api.Handlers
 {
@@ -16,12 +17,12 @@ namespace MidgarDL.Api.Handlers
     {
         private IMediator _mediator;
         private ITelegramBotClient _botClient;
-        private Services.IUserService _userService;
+        private IUserService _userService;
 
-        private Microsoft.Extensions.Logging.ILogger<HandleTelegramUpdateHandler> _logger;
+        private ILogger<HandleTelegramUpdateHandler> _logger;
         private readonly long _superAdminId;
 
-        public HandleTelegramUpdateHandler(IMediator mediator, IConfiguration configuration, ITelegramBotClient botClient, Services.IUserService userService, Microsoft.Extensions.Logging.ILogger<HandleTelegramUpdateHandler> logger)
+        public HandleTelegramUpdateHandler(IMediator mediator, IConfiguration configuration, ITelegramBotClient botClient, IUserService userService, ILogger<HandleTelegramUpdateHandler> logger)
         {
             _mediator = mediator;
             _botClient = botClient;
@@ -32,7 +33,7 @@ namespace MidgarDL.Api.Handlers
 
         public async Task Handle(HandleTelegramUpdateCommand request, CancellationToken cancellationToken)
         {
-            if (_logger.IsEnabled(Microsoft.Extensions.Logging.LogLevel.Information))
+            if (_logger.IsEnabled(LogLevel.Information))
             {
                 _logger.LogInformation("Message Received");
             }
@@ -49,10 +50,10 @@ namespace MidgarDL.Api.Handlers
                         $"✅ New user joined!\n\n" +
                         $"🆔 User: <a href='tg://user?id={update.Message.Chat.Id}'>{WebUtility.HtmlEncode(update.Message.From?.FirstName ?? update.Message.Chat.Id.ToString())}</a>",
                         parseMode: ParseMode.Html,
-                        replyMarkup: new Telegram.Bot.Types.ReplyMarkups.InlineKeyboardMarkup(new[]
+                        replyMarkup: new InlineKeyboardMarkup(new[]
                         {
-                            new Telegram.Bot.Types.ReplyMarkups.InlineKeyboardButton("Accept", $"accept-user|{update.Message.Chat.Id}"),
-                            new Telegram.Bot.Types.ReplyMarkups.InlineKeyboardButton("Reject", $"reject-user|{update.Message.Chat.Id}")
+                            new InlineKeyboardButton("Accept", $"accept-user|{update.Message.Chat.Id}"),
+                            new InlineKeyboardButton("Reject", $"reject-user|{update.Message.Chat.Id}")
                         }),
                         cancellationToken: cancellationToken);
                 }
