@@ -46,8 +46,8 @@ namespace MidgarDL.Api.Handlers
 
                 if (isNewUser)
                 {
-                    await _botClient.SendMessage(new ChatId(_superAdminId),
-                        $"✅ New user joined!\n\n" +
+                    await _botClient.SendMessage(_superAdminId,
+                        "✅ New user joined!\n\n" +
                         $"🆔 User: <a href='tg://user?id={update.Message.Chat.Id}'>{WebUtility.HtmlEncode(update.Message.From?.FirstName ?? update.Message.Chat.Id.ToString())}</a>",
                         parseMode: ParseMode.Html,
                         replyMarkup: new InlineKeyboardMarkup(new[]

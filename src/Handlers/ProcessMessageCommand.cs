@@ -151,7 +151,7 @@ public class MessageCommandHandler : IRequestHandler<ProcessMessageCommand>
             }
             else
             {
-                Console.WriteLine($"{ex}");
+                Console.WriteLine(ex);
                 throw;
             }
         }

@@ -7,8 +7,7 @@ namespace MidgarDL.Api.ErrorHandler.Exceptions
     {
         public NotFoundException(string errorMessage = null)
         {
-            string message = errorMessage ?? "Record not found";
-            Exception = new Exception(message);
+            Exception = new Exception(errorMessage ?? "Record not found");
             Code = HttpStatusCode.NotFound;
         }
     }

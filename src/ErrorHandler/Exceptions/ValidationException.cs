@@ -7,8 +7,7 @@ namespace MidgarDL.Api.ErrorHandler.Exceptions
     {
         public ValidationException(string errorMessage = null)
         {
-            string message = errorMessage ?? "Invalid input";
-            Exception = new Exception(message);
+            Exception = new Exception(errorMessage ?? "Invalid input");
             Code = HttpStatusCode.UnprocessableEntity;
         }
     }
