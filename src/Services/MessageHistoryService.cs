@@ -9,27 +9,27 @@ namespace MidgarDL.Api.Services
     /// </summary>
     public class MessageHistoryService : IMessageHistoryService
     {
-        private readonly IMessageHistoryRepository _context;
+        private readonly IMessageHistoryRepository _messageHistoryRepository;
 
         public MessageHistoryService(IMessageHistoryRepository messageHistoryRepository)
         {
-            _context = messageHistoryRepository;
+            _messageHistoryRepository = messageHistoryRepository;
         }
 
         public async Task<long> Log(MessageHistory messageHistory)
         {
-            var result = await _context.AddAsync(messageHistory);
+            var result = await _messageHistoryRepository.AddAsync(messageHistory);
             return result.Id;
         }
 
         public async Task Log(List<MessageHistory> messageHistories)
         {
-            await _context.AddRangeAsync(messageHistories);
+            await _messageHistoryRepository.AddRangeAsync(messageHistories);
         }
 
         public async Task<long> GetUsedCreditsCount(long chatId)
         {
-            return await _context.Where(c => c.ChatId == chatId && c.AppliedCredit).LongCountAsync();
+            return await _messageHistoryRepository.Where(c => c.ChatId == chatId && c.AppliedCredit).LongCountAsync();
         }
     }
 }

@@ -15,7 +15,7 @@ namespace MidgarDL.Api.Services
         /// Every write through this repository saves immediately, so each call below is its own
         /// database round trip.
         /// </summary>
-        private readonly IUserRepository _context;
+        private readonly IUserRepository _userRepository;
 
         /// <summary>
         /// Constructor for UserService.
@@ -23,7 +23,7 @@ namespace MidgarDL.Api.Services
         /// <param name="userRepository"></param>
         public UserService(IUserRepository userRepository)
         {
-            _context = userRepository;
+            _userRepository = userRepository;
         }
 
         /// <summary>
@@ -33,7 +33,7 @@ namespace MidgarDL.Api.Services
         /// <returns>Id of the new user</returns>
         public async Task<long> AddUser(User user)
         {
-            var result = await _context.AddAsync(user);
+            var result = await _userRepository.AddAsync(user);
             return result.Id;
         }
 
@@ -44,7 +44,7 @@ namespace MidgarDL.Api.Services
         /// <returns>A Task for User, that may be null</returns>
         public async Task<User?> GetUser(long id)
         {
-            return await _context.FirstOrDefaultAsync(c => c.Id == id);
+            return await _userRepository.FirstOrDefaultAsync(c => c.Id == id);
         }
 
         /// <summary>
@@ -54,7 +54,7 @@ namespace MidgarDL.Api.Services
         /// <returns>A Task for User, that may be null</returns>
         public async Task<User?> GetUserByChatId(long chatId)
         {
-            return await _context.FirstOrDefaultAsync(c => c.ChatId == chatId);
+            return await _userRepository.FirstOrDefaultAsync(c => c.ChatId == chatId);
         }
 
         /// <summary>
@@ -76,7 +76,7 @@ namespace MidgarDL.Api.Services
 
             user.State = state ? UserStateEnum.Active : UserStateEnum.Inactive;
 
-            await _context.UpdateAsync(user);
+            await _userRepository.UpdateAsync(user);
             // Reaching this line means the update was saved, so the result is always true.
             return true;
         }
@@ -89,7 +89,7 @@ namespace MidgarDL.Api.Services
         {
             // Only the state column is read; with no matching row this yields
             // default(UserStateEnum).
-            var userState = await _context.Where(c => c.ChatId == chatId)
+            var userState = await _userRepository.Where(c => c.ChatId == chatId)
                 .Select(c => c.State)
                 .FirstOrDefaultAsync();
 
@@ -105,7 +105,7 @@ namespace MidgarDL.Api.Services
                 ChatId = chatId,
                 State = UserStateEnum.Inactive
             };
-            await _context.AddAsync(newUser);
+            await _userRepository.AddAsync(newUser);
 
             return (false, true);
         }

@@ -13,13 +13,13 @@ namespace MidgarDL.Api.Persistence.Repositories
         /// <summary>
         /// One context per repository instance, shared by all its calls.
         /// </summary>
-        private readonly ApplicationDbContext dbContext;
+        private readonly ApplicationDbContext _dbContext;
         private readonly DbSet<T> _dbSet;
 
         public Repository(ApplicationDbContext context)
         {
-            dbContext = context;
-            _dbSet = dbContext.Set<T>();
+            _dbContext = context;
+            _dbSet = _dbContext.Set<T>();
         }
 
         /// <inheritdoc/>
@@ -61,7 +61,7 @@ namespace MidgarDL.Api.Persistence.Repositories
             var res = await _dbSet.AddAsync(entity);
             // Saving here lets the database fill in generated keys, so the returned entity carries
             // its new Id.
-            await dbContext.SaveChangesAsync();
+            await _dbContext.SaveChangesAsync();
             return res.Entity;
         }
 
@@ -70,7 +70,7 @@ namespace MidgarDL.Api.Persistence.Repositories
         {
             await _dbSet.AddRangeAsync(entities);
             // One save for the whole batch; an empty list saves nothing new.
-            await dbContext.SaveChangesAsync();
+            await _dbContext.SaveChangesAsync();
         }
 
         /// <inheritdoc/>
@@ -79,7 +79,7 @@ namespace MidgarDL.Api.Persistence.Repositories
             // Update marks every property as modified, so all columns are written, not only the
             // changed ones.
             _dbSet.Update(entity);
-            await dbContext.SaveChangesAsync();
+            await _dbContext.SaveChangesAsync();
         }
 
         /// <inheritdoc/>
@@ -87,7 +87,7 @@ namespace MidgarDL.Api.Persistence.Repositories
         {
             // The entity must be tracked or attachable by key; the delete happens on save.
             _dbSet.Remove(entity);
-            await dbContext.SaveChangesAsync();
+            await _dbContext.SaveChangesAsync();
         }
     }
 }
