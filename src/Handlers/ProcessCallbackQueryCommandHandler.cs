@@ -30,8 +30,8 @@ public class ProcessCallbackQueryCommandHandler : IRequestHandler<ProcessCallbac
             return;
         
         // Null data yields an empty array, which fails the length check below.
-        var groups = request.CallbackQuery.Data?.Split("|") ?? [];
-        if (groups.Length < 2)
+        var parts = request.CallbackQuery.Data?.Split("|") ?? [];
+        if (parts.Length < 2)
         {
             await _botClient.AnswerCallbackQuery(request.CallbackQuery.Id, "Invalid Command", cancellationToken: cancellationToken);
             return;
@@ -39,14 +39,14 @@ public class ProcessCallbackQueryCommandHandler : IRequestHandler<ProcessCallbac
         
         // An unknown action or an unparsable user id changes nothing but still gets the "User
         // state changed" answer.
-        switch (groups[0])
+        switch (parts[0])
         {
             case "accept-user":
-                if(long.TryParse(groups[1], out var userId))
+                if(long.TryParse(parts[1], out var userId))
                     await _userService.ChangeUserState(userId, true);
                 break;
             case "reject-user":
-                if(long.TryParse(groups[1], out var rejectUserId))
+                if(long.TryParse(parts[1], out var rejectUserId))
                     await _userService.ChangeUserState(rejectUserId, false);
                 break;
         }

@@ -64,17 +64,17 @@ public class MessageCommandHandler : IRequestHandler<ProcessMessageCommand>
                 continue;
             }
 
-            var result = _relayLinkService.GenerateLink(url);
+            var relayLink = _relayLinkService.GenerateLink(url);
             
             messageHistory.Add(new MessageHistory
             {
                 ChatId = request.ChatId,
                 Message = url,
                 AppliedCredit = true,
-                Response = result,
+                Response = relayLink,
                 Timestamp = DateTime.UtcNow
             });
-            downloadLinks.Add(result);
+            downloadLinks.Add(relayLink);
         }
 
         await _botClient.DeleteMessage(request.ChatId, waitMessage.MessageId, cancellationToken);
